@@ -1,7 +1,7 @@
 namespace ChangeLib
 {
     /// <summary>
-    /// Ordered from most to least severe. FATAL is 0, so it is the default.
+    /// Ordered from most to least severe. Fatal is 0, so it is the default.
     /// </summary>
-    public enum LogLevel { FATAL, ERR, WARN, INFO, DEBUG }
+    public enum LogLevel { Fatal, Error, Warning, Info, Debug }
 }
