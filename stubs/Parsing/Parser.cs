@@ -1,0 +1,157 @@
+// Stand-in for the Parsing LR parser-generator runtime, which no package registry serves: the
+// table-driven LR driver and the factory that joins a generated parser to its table, written from
+// their callers.
+using System.Reflection;
+
+namespace Parsing;
+
+public class Parser
+{
+    internal ParserTable? Table { get; set; }
+
+    public MessageLevel ErrorLevel { get; set; }
+
+    /// <summary>Receives syntax errors.</summary>
+    public TextWriter? ErrStream { get; set; }
+
+    /// <summary>Receives a line for each shift and each reduce.</summary>
+    public TextWriter? DebugStream { get; set; }
+
+    /// <summary>
+    /// While an inline action runs: the position of each right-side symbol, from the token that
+    /// began it. Slots past the right side hold the look-ahead token's position.
+    /// </summary>
+    public string[]? TokenPosition { get; private set; }
+
+    private static string Position(IToken token) => $"Line {token.Line}";
+
+    private string TokenName(int id) => Table!.Tokens.KeyOf(id);
+
+    /// <summary>
+    /// Runs the LR table over SOF followed by the tokens. True only for an accept with no syntax
+    /// error.
+    /// </summary>
+    public bool Parse(IEnumerable<IToken> tokens)
+    {
+        ParserTable table = Table ?? throw new InvalidOperationException("Parser was not created by ParserFactory");
+        int errId = table.Tokens["ERR"], eofId = table.Tokens["EOF"];
+        int longestRule = table.Productions.Max(p => p.Length);
+        List<int> states = [0];
+        List<object?> values = [null];
+        List<string> positions = [string.Empty];
+        bool errors = false, dropping = false;
+        using IEnumerator<IToken> input = tokens.GetEnumerator();
+        IToken token = new ParserToken(table.Tokens["SOF"], null, 0);
+        IToken? err = null;
+        while (true)
+        {
+            IToken current = err ?? token;
+            ParserStateColumn? column = table.States[states[^1]].TerminalColumns
+                .FirstOrDefault(c => c.TokenId == current.Type && (c.Guard == null || c.Guard.Evaluate(this, current.Value)));
+            if (column == null)
+            {
+                if (err != null)
+                    return false;
+                if (dropping)
+                {
+                    // Recovery drops input until a token that the state accepts.
+                    if (token.Type == eofId)
+                        return false;
+                    token = input.MoveNext() ? input.Current : new ParserToken(eofId, null, token.Line);
+                    continue;
+                }
+                errors = true;
+                ErrStream?.WriteLine($"{Position(token)} Syntax error at {TokenName(token.Type)}");
+                if (!table.ErrorRecoveryEnabled)
+                    return false;
+                while (states.Count > 0 && !table.States[states[^1]].TerminalColumns.Any(c => c.TokenId == errId))
+                {
+                    states.RemoveAt(states.Count - 1);
+                    values.RemoveAt(values.Count - 1);
+                    positions.RemoveAt(positions.Count - 1);
+                }
+                if (states.Count == 0)
+                    return false;
+                err = new ParserToken(errId, null, token.Line);
+                continue;
+            }
+            dropping = false;
+            if (!column.IsReduce)
+            {
+                DebugStream?.WriteLine($"Shift {TokenName(current.Type)} {current.Value} to state S{column.Target}");
+                states.Add(column.Target);
+                values.Add(current.Value);
+                positions.Add(Position(current));
+                if (err != null)
+                {
+                    err = null;
+                    dropping = true;
+                }
+                else
+                {
+                    token = input.MoveNext() ? input.Current : new ParserToken(eofId, null, token.Line);
+                }
+                continue;
+            }
+            ParserProduction production = table.Productions[column.Target];
+            DebugStream?.WriteLine($"Reduce by rule R{production.Rule}: {production.Text}");
+            if (column.Target == 0)
+                return !errors;
+            int length = production.Length, first = states.Count - length;
+            object?[] args = new object?[length + 1];
+            values.CopyTo(first, args, 1, length);
+            string[] tokenPosition = new string[Math.Max(length, longestRule)];
+            Array.Fill(tokenPosition, Position(current));
+            positions.CopyTo(first, tokenPosition, 0, length);
+            TokenPosition = tokenPosition;
+            production.Action?.Invoke(this, args);
+            states.RemoveRange(first, length);
+            values.RemoveRange(first, length);
+            positions.RemoveRange(first, length);
+            ParserStateColumn go = table.States[states[^1]].NonterminalColumns.First(c => c.TokenId == production.LeftSideId);
+            states.Add(go.Target);
+            values.Add(args[0]);
+            positions.Add(tokenPosition[0]);
+        }
+    }
+
+    /// <summary>
+    /// Turns the List&lt;object&gt; that the generated list actions build into a typed list.
+    /// </summary>
+    public static IList<T> AsList<T>(object? list) => list is List<object> items ? [.. items.Cast<T>()] : [];
+
+    /// <summary>
+    /// A zeroOrOne list has a value when it is not empty; the value itself may be null.
+    /// </summary>
+    public static IOptional<T> AsOptional<T>(object? list) => new Optional<T>(list is List<object> { Count: > 0 });
+
+    private sealed class Optional<T>(bool hasValue) : IOptional<T>
+    {
+        public bool HasValue { get; } = hasValue;
+    }
+}
+
+/// <summary>
+/// Builds, once, the table of the generated subclass of T (the one with a public static
+/// InitParserTable) and creates parsers joined to it.
+/// </summary>
+public static class ParserFactory<T> where T : Parser
+{
+    private static readonly Lazy<ParserTable> table = new(() =>
+    {
+        MethodInfo init = typeof(T).Assembly.GetTypes()
+            .Where(t => t.IsSubclassOf(typeof(T)))
+            .Select(t => t.GetMethod("InitParserTable", BindingFlags.Public | BindingFlags.Static))
+            .First(m => m != null)!;
+        return (ParserTable)init.Invoke(null, null)!;
+    });
+
+    public static TwoWayMap<string, int> Tokens => table.Value.Tokens;
+
+    public static T CreateInstance()
+    {
+        T parser = (T)Activator.CreateInstance(table.Value.ParserType!)!;
+        parser.Table = table.Value;
+        return parser;
+    }
+}
