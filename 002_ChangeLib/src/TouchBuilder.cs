@@ -27,8 +27,8 @@ namespace ChangeLib
         public bool LogTrellis { get; set; }
 
         /// <summary>
-        /// The field starts at 4, so with the default argument the setter makes no change and
-        /// TouchFinder stays null.
+        /// The TouchFinder made here does not log the trellis; setting NumBells again, as the
+        /// header does, replaces it with one that follows LogTrellis.
         /// </summary>
         public TouchBuilder(TextLog log, int numBells = 4)
         {
@@ -44,18 +44,15 @@ namespace ChangeLib
             {
                 return numBells;
             }
-            // Changing the bell count replaces the method factory and touch finder so both match
-            // the new count.
+            // Setting the bell count, even to the same value, replaces the method factory and
+            // touch finder so both match it.
             set
             {
-                if (NumBells != value)
-                {
-                    numBells = value;
-                    MethodFactory = new MethodFactory(value);
-                    // LogTrellis is read only here, so setting it later has no effect until the
-                    // bell count changes.
-                    TouchFinder = new TouchFinder(value, LogTrellis?Log:null, TrellisFactory);
-                }
+                numBells = value;
+                MethodFactory = new MethodFactory(value);
+                // LogTrellis is read only here, so setting it later has no effect until the bell
+                // count is set again.
+                TouchFinder = new TouchFinder(value, LogTrellis?Log:null, TrellisFactory);
             }
         }
 
