@@ -70,9 +70,9 @@ public class FuncNode : TreeNode
 
         TouchBuilder.NestedFuncs.Push(f);
         // Clone the LHS
-        Left = funcDef.Left.Clone();
+        f.Left = funcDef.Left.Clone();
         TouchBuilder.NestedFuncs.Pop();
-        return this;
+        return f;
     }
 
     public override bool ValidateTree()
