@@ -69,10 +69,12 @@ public class FindTouchesTests
     [Fact]
     public void DefinedNameCannotStartANewDefinition()
     {
-        string output = Run("-i", SpecFile("6;\np = -16-16-16-16-16-12;\np = -16-16-16-16-16-14;\np * 5;\n"));
+        string[] lines = Run("-i", SpecFile("6;\np = -16-16-16-16-16-12;\np = -16-16-16-16-16-14;\np * 5;\n"))
+            .Split('\n', StringSplitOptions.RemoveEmptyEntries);
 
-        Assert.Contains("Syntax error", output);
-        Assert.DoesNotContain("Found", output);
+        Assert.Equal(3, lines.Length);
+        Assert.EndsWith("Syntax error at ENDSTMT", lines[0]);
+        Assert.EndsWith("Skipping touch proof because of errors", lines[2]);
     }
 
     [Fact]
@@ -92,14 +94,24 @@ public class FindTouchesTests
     [InlineData("6;\nf(a) = a;\nf(-16-16-16-16-16-12, -12) * 5;\n", "Number of arguments passed to 'f' does not match macro definition")]
     [InlineData("6;\n-16-16-16-16-16-12 + g(-12);\n", "Macro name 'g' not defined before use")]
     [InlineData("6;\n-16-16-16-16-16-12 * 5 -> \"1239\";\n", "Invalid music string: 1239")]
-    [InlineData("20;\n-16-16-16-16-16-12 * 5;\n", "ERIL will work on 4 to 16 bells only. Defaulting to 8 bells")]
-    [InlineData("6;\n-16-16-16-16-16-12 * 1;\n", "Number in \"expression * number\" must be > 1")]
     [InlineData("6;\n\"No Such Method Minor\" * 5;\n", "Method No Such Method Minor not found in method library")]
     public void MistakesAreReportedAndSkipTheProof(string spec, string message)
     {
         string output = Run("-i", SpecFile(spec));
 
         Assert.Contains(message, output);
+        Assert.Contains("Skipping touch proof because of errors", output);
+    }
+
+    [Fact]
+    public void BadHeaderFallsBackToEightBellsAndSingleRepeatToTwo()
+    {
+        string output = Run("-d", "1", "-i", SpecFile("20;\n-12 * 1;\n"));
+
+        Assert.Contains("ERIL will work on 4 to 16 bells only. Defaulting to 8 bells", output);
+        Assert.Contains("Number in \"expression * number\" must be > 1", output);
+        Assert.Contains("STAR: [2 - 2]", output);
+        Assert.Contains("CHANGES: -12 on 8", output);
         Assert.Contains("Skipping touch proof because of errors", output);
     }
 
