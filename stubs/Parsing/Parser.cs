@@ -43,6 +43,7 @@ public class Parser
         using IEnumerator<IToken> input = tokens.GetEnumerator();
         IToken token = new ParserToken(table.Tokens["SOF"], null, 0);
         IToken? err = null;
+        IToken Next() => input.MoveNext() ? input.Current : new ParserToken(eofId, null, token.Line);
         while (true)
         {
             IToken current = err ?? token;
@@ -57,7 +58,7 @@ public class Parser
                     // Recovery drops input until a token that the state accepts.
                     if (token.Type == eofId)
                         return false;
-                    token = input.MoveNext() ? input.Current : new ParserToken(eofId, null, token.Line);
+                    token = Next();
                     continue;
                 }
                 errors = true;
@@ -89,7 +90,7 @@ public class Parser
                 }
                 else
                 {
-                    token = input.MoveNext() ? input.Current : new ParserToken(eofId, null, token.Line);
+                    token = Next();
                 }
                 continue;
             }
