@@ -32,7 +32,7 @@ public class Storage<T> where T : IID, new()
         }
         catch (Exception) when (ignoreErrors)
         {
-            All = [];
+            // All stays empty.
         }
     }
 
