@@ -36,9 +36,7 @@ public class Parser
         ParserTable table = Table ?? throw new InvalidOperationException("Parser was not created by ParserFactory");
         int errId = table.Tokens["ERR"], eofId = table.Tokens["EOF"];
         int longestRule = table.Productions.Max(p => p.Length);
-        List<int> states = [0];
-        List<object?> values = [null];
-        List<string> positions = [string.Empty];
+        List<(int State, object? Value, string Position)> stack = [(0, null, string.Empty)];
         bool errors = false, dropping = false;
         using IEnumerator<IToken> input = tokens.GetEnumerator();
         IToken token = new ParserToken(table.Tokens["SOF"], null, 0);
@@ -47,7 +45,7 @@ public class Parser
         while (true)
         {
             IToken current = err ?? token;
-            ParserStateColumn? column = table.States[states[^1]].TerminalColumns
+            ParserStateColumn? column = table.States[stack[^1].State].TerminalColumns
                 .FirstOrDefault(c => c.TokenId == current.Type && (c.Guard == null || c.Guard.Evaluate(this, current.Value)));
             if (column == null)
             {
@@ -65,13 +63,9 @@ public class Parser
                 ErrStream?.WriteLine($"{Position(token)} Syntax error at {TokenName(token.Type)}");
                 if (!table.ErrorRecoveryEnabled)
                     return false;
-                while (states.Count > 0 && !table.States[states[^1]].TerminalColumns.Any(c => c.TokenId == errId))
-                {
-                    states.RemoveAt(states.Count - 1);
-                    values.RemoveAt(values.Count - 1);
-                    positions.RemoveAt(positions.Count - 1);
-                }
-                if (states.Count == 0)
+                while (stack.Count > 0 && !table.States[stack[^1].State].TerminalColumns.Any(c => c.TokenId == errId))
+                    stack.RemoveAt(stack.Count - 1);
+                if (stack.Count == 0)
                     return false;
                 err = new ParserToken(errId, null, token.Line);
                 continue;
@@ -80,9 +74,7 @@ public class Parser
             if (!column.IsReduce)
             {
                 DebugStream?.WriteLine($"Shift {TokenName(current.Type)} {current.Value} to state S{column.Target}");
-                states.Add(column.Target);
-                values.Add(current.Value);
-                positions.Add(Position(current));
+                stack.Add((column.Target, current.Value, Position(current)));
                 if (err != null)
                 {
                     err = null;
@@ -98,21 +90,17 @@ public class Parser
             DebugStream?.WriteLine($"Reduce by rule R{production.Rule}: {production.Text}");
             if (column.Target == 0)
                 return !errors;
-            int length = production.Length, first = states.Count - length;
+            int length = production.Length, first = stack.Count - length;
             object?[] args = new object?[length + 1];
-            values.CopyTo(first, args, 1, length);
             string[] tokenPosition = new string[Math.Max(length, longestRule)];
             Array.Fill(tokenPosition, Position(current));
-            positions.CopyTo(first, tokenPosition, 0, length);
+            for (int i = 0; i < length; i++)
+                (_, args[i + 1], tokenPosition[i]) = stack[first + i];
             TokenPosition = tokenPosition;
             production.Action?.Invoke(this, args);
-            states.RemoveRange(first, length);
-            values.RemoveRange(first, length);
-            positions.RemoveRange(first, length);
-            ParserStateColumn go = table.States[states[^1]].NonterminalColumns.First(c => c.TokenId == production.LeftSideId);
-            states.Add(go.Target);
-            values.Add(args[0]);
-            positions.Add(tokenPosition[0]);
+            stack.RemoveRange(first, length);
+            ParserStateColumn go = table.States[stack[^1].State].NonterminalColumns.First(c => c.TokenId == production.LeftSideId);
+            stack.Add((go.Target, args[0], tokenPosition[0]));
         }
     }
 
