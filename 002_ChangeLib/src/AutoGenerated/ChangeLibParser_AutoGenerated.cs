@@ -881,7 +881,8 @@ R18: tokenExpression: NAME ^
     PLUS,
     ARROW,
     RPAREN,
-    RBRACK
+    RBRACK,
+    COMMA
 }
 R21: tokenExpression: NAME ^ LPAREN expressionList RPAREN
 R22: tokenExpression: LBRACK NAME ^ EQUALS singleExpression RBRACK
@@ -896,12 +897,13 @@ SHIFTS, REDUCTIONS AND GOTOS
   ARROW: REDUCE by rule R18: tokenExpression: NAME;
   RPAREN: REDUCE by rule R18: tokenExpression: NAME;
   RBRACK: REDUCE by rule R18: tokenExpression: NAME;
+  COMMA: REDUCE by rule R18: tokenExpression: NAME;
 ";
             // After NAME, LPAREN shifts to a call "name(args)". EQUALS shifts to S62, following
             // the R22 item "LBRACK NAME ^ EQUALS" that this state also carries. Every other listed
-            // token reduces to a plain name reference. COMMA is not a reduce lookahead here,
-            // unlike in S60.
-            states[18].TerminalColumns = new ParserStateColumn[10]
+            // token reduces to a plain name reference. COMMA is a reduce lookahead here too, as in
+            // S60, for a name after PLUS, OR or TILDE inside call arguments.
+            states[18].TerminalColumns = new ParserStateColumn[11]
                 {
                     new ParserStateColumn(16388, null, false, 37),
                     new ParserStateColumn(16403, null, false, 62),
@@ -913,6 +915,7 @@ SHIFTS, REDUCTIONS AND GOTOS
                     new ParserStateColumn(16395, null, true, 18),
                     new ParserStateColumn(16389, null, true, 18),
                     new ParserStateColumn(16391, null, true, 18),
+                    new ParserStateColumn(16405, null, true, 18),
                 };
             states[18].NonterminalColumns = new ParserStateColumn[0]
                 {
@@ -3631,6 +3634,7 @@ R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK ^
     PLUS,
     ARROW,
     RPAREN,
+    RBRACK,
     COMMA
 }
 SHIFTS, REDUCTIONS AND GOTOS
@@ -3641,9 +3645,10 @@ SHIFTS, REDUCTIONS AND GOTOS
   PLUS: REDUCE by rule R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK;
   ARROW: REDUCE by rule R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK;
   RPAREN: REDUCE by rule R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK;
+  RBRACK: REDUCE by rule R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK;
   COMMA: REDUCE by rule R22: tokenExpression: LBRACK NAME EQUALS singleExpression RBRACK;
 ";
-            states[92].TerminalColumns = new ParserStateColumn[8]
+            states[92].TerminalColumns = new ParserStateColumn[9]
                 {
                     new ParserStateColumn(16402, null, true, 22),
                     new ParserStateColumn(16394, null, true, 22),
@@ -3652,6 +3657,7 @@ SHIFTS, REDUCTIONS AND GOTOS
                     new ParserStateColumn(16409, null, true, 22),
                     new ParserStateColumn(16395, null, true, 22),
                     new ParserStateColumn(16389, null, true, 22),
+                    new ParserStateColumn(16391, null, true, 22),
                     new ParserStateColumn(16405, null, true, 22),
                 };
             states[92].NonterminalColumns = new ParserStateColumn[0]
@@ -3795,7 +3801,8 @@ R26: repeatExpression: LBRACK number CROSS number RBRACK ^
     PLUS,
     ARROW,
     RPAREN,
-    RBRACK
+    RBRACK,
+    COMMA
 }
 SHIFTS, REDUCTIONS AND GOTOS
   ENDSTMT: REDUCE by rule R26: repeatExpression: LBRACK number CROSS number RBRACK;
@@ -3805,8 +3812,9 @@ SHIFTS, REDUCTIONS AND GOTOS
   ARROW: REDUCE by rule R26: repeatExpression: LBRACK number CROSS number RBRACK;
   RPAREN: REDUCE by rule R26: repeatExpression: LBRACK number CROSS number RBRACK;
   RBRACK: REDUCE by rule R26: repeatExpression: LBRACK number CROSS number RBRACK;
+  COMMA: REDUCE by rule R26: repeatExpression: LBRACK number CROSS number RBRACK;
 ";
-            states[98].TerminalColumns = new ParserStateColumn[7]
+            states[98].TerminalColumns = new ParserStateColumn[8]
                 {
                     new ParserStateColumn(16402, null, true, 26),
                     new ParserStateColumn(16408, null, true, 26),
@@ -3815,6 +3823,7 @@ SHIFTS, REDUCTIONS AND GOTOS
                     new ParserStateColumn(16395, null, true, 26),
                     new ParserStateColumn(16389, null, true, 26),
                     new ParserStateColumn(16391, null, true, 26),
+                    new ParserStateColumn(16405, null, true, 26),
                 };
             states[98].NonterminalColumns = new ParserStateColumn[0]
                 {
