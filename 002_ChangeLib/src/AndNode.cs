@@ -150,9 +150,8 @@ public class AndNode : TreeNode
         {
             ReportError("'&' operator has no left argument");
         }
-        else if (Left is not ChangesNode 
-            && Left is not TildeNode 
-            && Left is not AndNode)
+        // As in BuildMethod, one function call on the left is looked through.
+        else if ((Left is FuncNode funcNode ? funcNode.Left : Left) is not (ChangesNode or TildeNode or AndNode))
         {
             ReportError("Left argument to '&' operator must be a method, place notation, a reversal '~' expression, or another '&' expression");
         }
@@ -160,9 +159,9 @@ public class AndNode : TreeNode
         {
             ReportError("'&' operator has no right argument");
         }
-        else if (Right is not ShiftNode)
+        else if (Right is not (ShiftNode or ChangesNode))
         {
-            ReportError("Right argument to '&' operator must be a '<<' or '>>' expression");
+            ReportError("Right argument to '&' operator must be place notation or a '<<' or '>>' expression");
         }
         else if (Left.ValidateTree() && Right.ValidateTree())
         {

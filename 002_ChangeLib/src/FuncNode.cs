@@ -87,7 +87,7 @@ public class FuncNode : TreeNode
         }
         else
         {
-            return true;
+            return Left != null && Left.ValidateTree();
         }
         return false;
     }

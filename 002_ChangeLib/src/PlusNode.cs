@@ -27,7 +27,7 @@ public class PlusNode : TreeNode {
 		return Left?.BuildTrellis(tf, successor)!;
 	}
 
-	public override bool ValidateTree() => true;
+	public override bool ValidateTree() => Left != null && Left.ValidateTree() && Right != null && Right.ValidateTree();
 
 	public override int LeadCount() => (Left?.LeadCount() ?? 0) + (Right?.LeadCount() ?? 0);
 

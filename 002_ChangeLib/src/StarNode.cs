@@ -64,7 +64,7 @@ namespace ChangeLib
                 ReportError("Repeat count range has negative value,or range of values wrong way round");
                 return false;
             }
-            return true;
+            return Left != null && Left.ValidateTree();
         }
 
         public override int LeadCount()

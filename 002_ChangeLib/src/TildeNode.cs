@@ -90,11 +90,11 @@ namespace ChangeLib
 
         public override bool ValidateTree()
         {
-            // Only place notation passes here, although BuildMethod also handles other argument
-            // kinds.
-            if (Left == null || !(Left is ChangesNode))
+            // The same argument kinds pass here as BuildMethod reverses, a function call being
+            // looked through to the expression it wraps.
+            if ((Left is FuncNode funcRev ? funcRev.Left : Left) is not (ChangesNode or AndNode or TildeNode))
             {
-                ReportError("Argument to '~' must be place notation or a library method");
+                ReportError("Argument to '~' must be place notation, a library method, an '&' expression or another '~' expression");
                 method = TouchBuilder.MethodFactory.DummyMethod;
                 return false;
             }
