@@ -41,6 +41,7 @@ public readonly record struct Change(ulong Up) : IEquatable<Change>
         // Characters not valid for numBells map to -1. Those, and repeated or unordered places,
         // give a negative gap and are rejected below.
         result.AddRange(places.Select(c => validPlaces.IndexOf(c)));
+        if (result.Count == 0) return null;
         // Insert/Append home bells to make the change legal
         if (result[0] % 2 != 0) result.Insert(0, 0);
         // An odd gap above the last place could not be filled by swaps, so the back bell is added

@@ -127,9 +127,7 @@ public class MethodFactory(int nb) {
 		Method? r = methods.FirstOrDefault(m => m.Name == revName && m.NumBells == source.NumBells);
 		if(r == null) {
 			Change[] c = source.Changes.Reverse().ToArray();
-			// The factory's own bell count is used here, not the source's, while the lookup above
-			// matches on the source's count.
-			r = new Method(revName, numBells, c, c.Length);
+			r = new Method(revName, source.NumBells, c, c.Length);
 			methods.Add(r);
 		}
 		return r;

@@ -20,7 +20,7 @@ public class ParamNode : TreeNode {
 		}
 	}
 
-	public string? Name => FuncDef?.ParameterNames[ParameterIndex];
+	public string? Name => ParameterIndex < 0 ? null : FuncDef?.ParameterNames[ParameterIndex];
 
 
 	public override TreeNode Clone() {

@@ -34,7 +34,8 @@ public class ProofReport {
 
 	public static ProofReport Load(Stream iStream) {
 		// A JSON null literal is turned into an exception, so a null report is never returned.
-		return JsonSerializer.Deserialize<ProofReport>(iStream) ?? throw new InvalidOperationException("Could not deserialize ProofReport from stream");
+		// IncludeFields reads back the public fields that Save writes.
+		return JsonSerializer.Deserialize<ProofReport>(iStream, new JsonSerializerOptions { IncludeFields = true }) ?? throw new InvalidOperationException("Could not deserialize ProofReport from stream");
 	}
 
 	public static ProofReport Load(string filePath) {

@@ -14,8 +14,8 @@ public class ProofTable {
 	private readonly Lock threadLock = new();
 	private readonly ChangeTable changeTable = new();
 	/// <summary>
-	/// Each entry has slots 1 to 88 for the row reached by each change, and slots 0 and 88 to 95
-	/// for per-thread markers. Slot 88 serves both uses.
+	/// Each entry has slots 1 to 88 for the row reached by each change, and slots 0 and 89 to 95
+	/// for per-thread markers.
 	/// </summary>
 	private const int TableEntrySize = 96;
 	/// <summary>
@@ -25,7 +25,7 @@ public class ProofTable {
 	private readonly List<int> threads;
 
 	public ProofTable() {
-		threads = [0, 88, 89, 90, 91, 92, 93, 94, 95];
+		threads = [0, 89, 90, 91, 92, 93, 94, 95];
 
 		// 3628800 is 10!, so every ten-bell row is filled once. Each row writes only its own
 		// entry, so the parallel writes never overlap.
@@ -65,7 +65,7 @@ public class ProofTable {
 	}
 
 	public void FreeThread(int threadNum) {
-		if(threadNum != 0 && (threadNum < 88 || threadNum > 95)) {
+		if(threadNum != 0 && (threadNum < 89 || threadNum > 95)) {
 			throw new ArgumentException($"{threadNum} is not a valid thread number");
 		}
 		lock(threadLock) {

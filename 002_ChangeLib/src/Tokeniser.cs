@@ -116,6 +116,9 @@ namespace ChangeLib
 
 		internal void UngetChar(char c)
 		{
+			// NextChar counts a line end again when it is read back.
+			if (c == '\n')
+				lineNumber--;
 			peekc = c;
 		}
 
