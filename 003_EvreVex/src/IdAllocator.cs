@@ -33,8 +33,9 @@ public class IdAllocator
         lock (lockObject)
         {
             // The check comes before the increment, so the largest ID returned is mask itself; the
-            // first call returns 1.
-            if (nextId == mask)
+            // first call returns 1. A counter already past mask, as another generator may leave
+            // it, overflows too.
+            if (nextId >= mask)
             {
                 throw new InvalidOperationException("Overflow of ID");
             }

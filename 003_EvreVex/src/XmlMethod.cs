@@ -423,9 +423,9 @@ internal class XmlMethod
     }
 
     /// <summary>
-    /// Uses the set's stage, not this method's own stage, and 0 when there is no set.
+    /// Uses Stage, which may be inherited from the set, and 0 when neither gives one.
     /// </summary>
-    public override string ToString() => $"{Title} {MethodSet?.Stage ?? 0} {Notation}";
+    public override string ToString() => $"{Title} {Stage ?? 0} {Notation}";
     /// <summary>
     /// Reads one method element. Any parse failure is rethrown as ArgumentException, with ToString
     /// of the part built so far as the message.

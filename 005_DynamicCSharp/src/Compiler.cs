@@ -204,8 +204,8 @@ namespace DynamicCSharp
 
             SemanticModel = Compilation.GetSemanticModel(SyntaxTree!, false);
 
-            // Only the semantic model's diagnostics are kept, so errors reported only while
-            // emitting never appear in Diagnostics.
+            // The semantic model's diagnostics are kept. A failed emit replaces them with its own,
+            // which add the errors reported only while emitting.
             Diagnostics = SemanticModel.GetDiagnostics();
 
             // The assembly is emitted and loaded only when there are no errors. On failure
@@ -300,8 +300,12 @@ namespace DynamicCSharp
             {
                 using (var pdbStream = new MemoryStream())
                 {
-                    // Emit's result is discarded, so a failed emit is not recorded in Diagnostics.
-                    Compilation?.Emit(dllStream, pdbStream);
+                    var emitResult = Compilation!.Emit(dllStream, pdbStream);
+                    if (!emitResult.Success)
+                    {
+                        Diagnostics = emitResult.Diagnostics;
+                        return;
+                    }
 
                     dllStream.Flush();
                     // Both streams are rewound so loading reads them from the start.
