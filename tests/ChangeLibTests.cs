@@ -63,6 +63,8 @@ public class ChangeLibTests
         Assert.Equal(Change.Bad, Change.FromPlaces("13", 6));
         Assert.Equal(Change.Bad, Change.FromPlaces("21", 6));
         Assert.Equal(Change.Bad, Change.FromPlaces("7", 6));
+        Assert.Equal(Change.Bad, Change.FromPlaces("", 6));
+        Assert.False(Change.ValidatePlaces("", 6));
     }
 
     [Fact]
@@ -125,5 +127,8 @@ public class ChangeLibTests
 
         table.FreeThread(thread);
         Assert.Equal(thread, table.AllocThread());
+        // Every thread marker keeps clear of the changes' own slots.
+        while (table.AllocThread() >= 0) { }
+        Assert.Equal(crossed, table.Permute(rounds, tenBellCross));
     }
 }

@@ -35,4 +35,18 @@ public class DynamicCSharpTests
         Assert.Equal("     2(20): Cannot implicitly convert type 'string' to 'int'", Assert.Single(compiler.Errors));
         Assert.Null(compiler.Assembly);
     }
+
+    [Fact]
+    public void ErrorsOnlyFoundWhileEmittingAreListed()
+    {
+        ICompiler compiler = Compiler.Create();
+        compiler.Source = "public static class Late { public static object F(dynamic d) => d.Length; }";
+        compiler.AddAssemblyReferences([.. coreAssemblies, "System.Linq.Expressions"]);
+
+        compiler.Compile();
+
+        Assert.True(compiler.HasErrors);
+        Assert.Contains("Missing compiler required member", Assert.Single(compiler.Errors));
+        Assert.Null(compiler.Assembly);
+    }
 }

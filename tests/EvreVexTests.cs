@@ -38,5 +38,7 @@ public class EvreVexTests
         Assert.Equal([1, 2, 3], new[] { sequential.NextIntId(), sequential.NextIntId(), sequential.NextIntId() });
         long[] run = [.. Enumerable.Range(0, 1000).Select(_ => scrambled.NextScrambledLongId())];
         Assert.Equal(run.Length, run.Distinct().Count());
+        sequential.TickBasedId();
+        Assert.Throws<InvalidOperationException>(() => sequential.NextIntId());
     }
 }

@@ -95,12 +95,33 @@ public class FindTouchesTests
     [InlineData("6;\n-16-16-16-16-16-12 + g(-12);\n", "Macro name 'g' not defined before use")]
     [InlineData("6;\n-16-16-16-16-16-12 * 5 -> \"1239\";\n", "Invalid music string: 1239")]
     [InlineData("6;\n\"No Such Method Minor\" * 5;\n", "Method No Such Method Minor not found in method library")]
+    [InlineData("6;\np = -16-16-16-16-16-12;\nd = ~(p * 2) * 2;\np * 3 + d;\n", "Argument to '~' must be place notation")]
     public void MistakesAreReportedAndSkipTheProof(string spec, string message)
     {
         string output = Run("-i", SpecFile(spec));
 
         Assert.Contains(message, output);
         Assert.Contains("Skipping touch proof because of errors", output);
+    }
+
+    [Theory]
+    [InlineData("g(s, u) = s + u * 2;\ng(p + p + p, b) * 2", "120 rows")]
+    [InlineData("~b + ~(p & 14) + ~~~b", "36 rows")]
+    [InlineData("(p & 14) * 3", "36 rows")]
+    public void OperandsInsideSumsCallsAndRepeatsAreProved(string touch, string rows)
+    {
+        string output = Run("-i", SpecFile(BobsAndPlains.Replace("p * 3 + b * 2 + p * 3 + b * 2", touch)));
+
+        Assert.StartsWith("Found 1 touches", output);
+        Assert.Contains(rows, output);
+    }
+
+    [Fact]
+    public void LineEndReadBackAfterANameIsCountedOnce()
+    {
+        string spec = "6;\np = -16-16-16-16-16-12;\nq = p{0}\n;\np + zz;\n";
+
+        Assert.Equal(Run("-i", SpecFile(string.Format(spec, " "))), Run("-i", SpecFile(string.Format(spec, ""))));
     }
 
     [Fact]
