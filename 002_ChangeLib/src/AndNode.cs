@@ -24,8 +24,8 @@ public class AndNode : TreeNode
         }
     }
 
-    public AndNode(TouchBuilder tf, int id, string tokPos, 
-        TreeNode? l, TreeNode? r) : base(tf, id, tokPos, l)
+    public AndNode(TouchBuilder touchBuilder, int id, string tokPos, 
+        TreeNode? l, TreeNode? r) : base(touchBuilder, id, tokPos, l)
     {
         Right = r;
     }

@@ -31,14 +31,14 @@ public class ChangeLibParser : Parser
         // parsing must not rely on InputStream afterwards.
         using (var sr = new StringReader(s))
         {
-            var cgP = ParserFactory<ChangeLibParser>.CreateInstance();
+            var parser = ParserFactory<ChangeLibParser>.CreateInstance();
 
-            cgP.ProofReport.TouchSpec = s;
-            cgP.InputStream = sr;
-            cgP.ErrStream = o;
-            cgP.ErilTokeniser = new Tokeniser(cgP);
-            cgP.TouchBuilder!.LogTrellis = debugTrellis;
-            return cgP;
+            parser.ProofReport.TouchSpec = s;
+            parser.InputStream = sr;
+            parser.ErrStream = o;
+            parser.ErilTokeniser = new Tokeniser(parser);
+            parser.TouchBuilder!.LogTrellis = debugTrellis;
+            return parser;
         }
     }
 

@@ -18,8 +18,8 @@ public class ChangesNode : TreeNode
         Method = touchBuilder.MethodFactory.FromPlaceNotation(pn);
     }
 
-    public ChangesNode(TouchBuilder tf, int id, string tokPos, Method m)
-        : base(tf, id, tokPos, null)
+    public ChangesNode(TouchBuilder touchBuilder, int id, string tokPos, Method m)
+        : base(touchBuilder, id, tokPos, null)
     {
         Method = m;
     }

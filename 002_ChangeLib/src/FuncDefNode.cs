@@ -5,7 +5,7 @@ namespace ChangeLib;
 public class FuncDefNode : TreeNode
 {
     public List<string> ParameterNames { get; init; } = new List<string>();
-    public FuncDefNode(TouchBuilder tf, int id, string tokPos, string funcName, IEnumerable<string> parms) : base(tf, id, tokPos, null)
+    public FuncDefNode(TouchBuilder touchBuilder, int id, string tokPos, string funcName, IEnumerable<string> parms) : base(touchBuilder, id, tokPos, null)
     {
         if (string.IsNullOrWhiteSpace(funcName))
         {

@@ -9,9 +9,9 @@ public class FuncNode : TreeNode
 {
     public List<TreeNode> FunctionArgs { get; init; }
 
-    public FuncNode(TouchBuilder tf, int id, string tokPos,
+    public FuncNode(TouchBuilder touchBuilder, int id, string tokPos,
                 FuncDefNode fdNode, List<TreeNode>? argVals)
-        : base(tf, id, tokPos, null)
+        : base(touchBuilder, id, tokPos, null)
     {
         // A call with no arguments gets an empty list, so it is never null.
         FunctionArgs = argVals ?? new List<TreeNode>();

@@ -2,12 +2,12 @@ namespace ChangeLib
 {
     public class Lead
     {
-        private string? aw;
+        private string? tag;
 
         public Lead(Method method, Row leadHead, int index, string? tag = null)
         {
             Method = method;
-            aw = tag;
+            this.tag = tag;
             LeadHead = leadHead;
             StartingRowIndex = index;
         }
@@ -16,8 +16,8 @@ namespace ChangeLib
         public string? Tag 
         { 
             // With no tag, the method name is used instead.
-            get => aw ?? Method.Name;
-            init { aw = value; }
+            get => tag ?? Method.Name;
+            init { tag = value; }
         }
 
         public List<FuncRef>? FuncRefs { get; set; } = null;

@@ -18,11 +18,11 @@ public struct NumberedRow {
 	/// </summary>
 	public static NumberedRow Rounds = new(Row.ValidChars);
 
-	private ulong ax;
+	private ulong code;
 
 	public ulong Value {
-		readonly get => ax;
-		private set => ax = value;
+		readonly get => code;
+		private set => code = value;
 	}
 
 	/// <summary>
@@ -35,7 +35,7 @@ public struct NumberedRow {
 	}
 
 	public NumberedRow(int index10) {
-		ax = 0UL;
+		code = 0UL;
 		IndexTen = index10;
 	}
 
@@ -44,7 +44,7 @@ public struct NumberedRow {
 	}
 
 	public NumberedRow(string s) {
-		ax = 0UL;
+		code = 0UL;
 		FromStr(s);
 	}
 
@@ -76,7 +76,7 @@ public struct NumberedRow {
 	}
 
 	public NumberedRow(Row row) {
-		ax = 0UL;
+		code = 0UL;
 		// Sixteen positions is one per nibble of the 64-bit value.
 		int[] nums = new int[16];  // "magic number" alert
 		for(int i = 0; i < nums.Length; i++) {

@@ -3,7 +3,7 @@ namespace ChangeLib;
 using System.Text;
 
 public class OrNode : TreeNode {
-	public OrNode(TouchBuilder tf, int id, string tokenPos, TreeNode l, TreeNode r) : base(tf, id, tokenPos, l) {
+	public OrNode(TouchBuilder touchBuilder, int id, string tokenPos, TreeNode l, TreeNode r) : base(touchBuilder, id, tokenPos, l) {
 		Right = r;
 	}
 

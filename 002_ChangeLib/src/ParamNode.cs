@@ -6,17 +6,17 @@ public class ParamNode : TreeNode {
 	public FuncDefNode? FuncDef { get; private set; }
 	public int ParameterIndex { get; private set; }
 
-	public ParamNode(TouchBuilder tf, int id, string tokenPos, string nm) : base(tf, id, tokenPos, null) {
+	public ParamNode(TouchBuilder touchBuilder, int id, string tokenPos, string nm) : base(touchBuilder, id, tokenPos, null) {
 		// A parameter can only appear while a function is being defined. Otherwise it is reported
 		// and its index stays -1.
-		if(tf.BeingDefined == null) {
+		if(touchBuilder.BeingDefined == null) {
 			ReportError("Not parsing a function/macro definition");
 		} else {
-			FuncDef = tf.BeingDefined;
+			FuncDef = touchBuilder.BeingDefined;
 		}
 		ParameterIndex = FuncDef?.ParameterNames.IndexOf(nm) ?? -1;
 		if(ParameterIndex < 0) {
-			ReportError("Function: " + (tf.BeingDefined?.DefName ?? "(null)") + " has no parameter: " + nm);
+			ReportError("Function: " + (touchBuilder.BeingDefined?.DefName ?? "(null)") + " has no parameter: " + nm);
 		}
 	}
 

@@ -3,7 +3,7 @@ namespace ChangeLib;
 using System.Text;
 
 public class PlusNode : TreeNode {
-	public PlusNode(TouchBuilder tf, int id, string tokPos, TreeNode l, TreeNode r) : base(tf, id, tokPos, l) {
+	public PlusNode(TouchBuilder touchBuilder, int id, string tokPos, TreeNode l, TreeNode r) : base(touchBuilder, id, tokPos, l) {
 		Right = r;
 	}
 

@@ -10,7 +10,7 @@ namespace ChangeLib
     {
         public int ShiftCount { get; init; }
 
-        public ShiftNode(TouchBuilder tf,int id, string tokPos, TreeNode shiftee, int count) : base(tf, id, tokPos, shiftee)
+        public ShiftNode(TouchBuilder touchBuilder,int id, string tokPos, TreeNode shiftee, int count) : base(touchBuilder, id, tokPos, shiftee)
         {
             ShiftCount = count;
         }

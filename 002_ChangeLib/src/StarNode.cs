@@ -11,7 +11,7 @@ namespace ChangeLib
 
         private readonly int upper;
 
-        public StarNode(TouchBuilder tf, int id, string tokPos, TreeNode successor, int l, int u) : base(tf, id, tokPos, successor)
+        public StarNode(TouchBuilder touchBuilder, int id, string tokPos, TreeNode successor, int l, int u) : base(touchBuilder, id, tokPos, successor)
         {
             lower = l;
             upper = u;

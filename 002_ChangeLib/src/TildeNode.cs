@@ -9,7 +9,7 @@ namespace ChangeLib
     {
 		private Method method;
 
-		public TildeNode(TouchBuilder tf,int id, string tokPos, TreeNode reversee) : base(tf, id, tokPos, reversee)
+		public TildeNode(TouchBuilder touchBuilder,int id, string tokPos, TreeNode reversee) : base(touchBuilder, id, tokPos, reversee)
 		{ 
 		}
 

@@ -4,9 +4,9 @@ namespace ChangeLib;
 
 public abstract class TreeNode
 {
-    protected TreeNode(TouchBuilder tf, int id, string tokPos, TreeNode? l = null)
+    protected TreeNode(TouchBuilder touchBuilder, int id, string tokPos, TreeNode? l = null)
     {
-        this.TouchBuilder = tf;
+        this.TouchBuilder = touchBuilder;
         TokenPosition = tokPos;
         Id = id;
         Left = l;

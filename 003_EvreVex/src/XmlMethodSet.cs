@@ -190,10 +190,10 @@ internal class XmlMethodSet
 
             // Falseness data is optional; each part stays null when its element or attribute is
             // missing.
-            XElement? falsdeness = propertyElement.Element(ns + "falseness");
-            if (falsdeness != null)
+            XElement? falseness = propertyElement.Element(ns + "falseness");
+            if (falseness != null)
             {
-                XElement? fch = falsdeness.Element(ns + "falseCourseHeads");
+                XElement? fch = falseness.Element(ns + "falseCourseHeads");
                 if (fch != null)
                 {
                     attr = fch.Attribute("fixed");
@@ -209,7 +209,7 @@ internal class XmlMethodSet
                         FCHOutOfCourse = xn.Value.Split([' ', '\t', '\n', '\r', ','], StringSplitOptions.RemoveEmptyEntries);
                 }
 
-                xn = falsdeness.Element(ns + "fchGroups");
+                xn = falseness.Element(ns + "fchGroups");
                 if (xn != null)
                 {
                     attr = xn.Attribute("affected");

@@ -228,7 +228,7 @@ namespace DynamicCSharp
                 {
                     foreach (var diagnostic in Diagnostics.Where(d => IsError(d)))
                     {
-                        string filenameandlinenumber = string.Empty;
+                        string lineAndColumn = string.Empty;
 
                         if (diagnostic.Location != Location.None && diagnostic.Location.IsInSource)
                         {
@@ -241,13 +241,13 @@ namespace DynamicCSharp
                                 // reads "3(0):".
                                 int errorLine = lineSpan.StartLinePosition.Line + 1;
                                 int errorChar = lineSpan.StartLinePosition.Character;
-                                filenameandlinenumber = $"{errorLine}({errorChar}):";
+                                lineAndColumn = $"{errorLine}({errorChar}):";
                             }
                         }
 
                         // The location prefix is right-aligned in 11 characters, and errors with
                         // no source location get a blank prefix.
-                        yield return $"{filenameandlinenumber,11} {diagnostic.GetMessage()}";
+                        yield return $"{lineAndColumn,11} {diagnostic.GetMessage()}";
                     }
                 }
 
@@ -280,12 +280,11 @@ namespace DynamicCSharp
         {
             // The largest LanguageVersion value is taken so the parser accepts the newest syntax
             // the Roslyn package knows.
-            var lastestLanguageVersion = 
+            var latestLanguageVersion = 
                 Enum.GetValues<LanguageVersion>()
-                .Cast<LanguageVersion>()
                 .Max();
 
-            var parseOptions = new CSharpParseOptions(lastestLanguageVersion);
+            var parseOptions = new CSharpParseOptions(latestLanguageVersion);
 
             SyntaxTree = CSharpSyntaxTree.ParseText(Source!, parseOptions);
         }
