@@ -78,7 +78,7 @@ public struct NumberedRow {
 	public NumberedRow(Row row) {
 		code = 0UL;
 		// Sixteen positions is one per nibble of the 64-bit value.
-		int[] nums = new int[16];  // "magic number" alert
+		int[] nums = new int[Row.ValidChars.Length];
 		for(int i = 0; i < nums.Length; i++) {
 			nums[i] = (int)(row.Value >> (i << 2)) & 0xf;
 		}
@@ -121,7 +121,7 @@ public struct NumberedRow {
 	/// logical row has digits
 	/// </summary>
 	private readonly List<int> RowFromValue() {
-		List<int> ret = [.. Enumerable.Range(0, 16)];
+		List<int> ret = [.. Enumerable.Range(0, Row.ValidChars.Length)];
 		for(int bitPos = Row.ValidChars.Length - 1; bitPos >= 0; bitPos--) {
 			// Each position's bell is taken back out of the list, counting down from the right.
 			// The nibble says how far to the left of that position it lies.

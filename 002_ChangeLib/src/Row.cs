@@ -13,7 +13,7 @@ public readonly record struct Row(ulong Value)
         int toWrite;
         // Positions past the string hold their own index, so a short row continues as rounds: "21"
         // gives bells 2 to 15 in place.
-        for (toWrite = 15; toWrite >= str.Length; toWrite--)
+        for (toWrite = ValidChars.Length - 1; toWrite >= str.Length; toWrite--)
         {
             toRet |= (ulong)toWrite << (toWrite << 2);
         }
@@ -33,7 +33,7 @@ public readonly record struct Row(ulong Value)
         'A' or 'B' or 'C' or 'D' => (ulong)(c - 'A' + 12),
         _ => throw new System.ArgumentException($"Invalid digit '{c}' in row"),
     };
-    public override string ToString() => ToString(16);
+    public override string ToString() => ToString(ValidChars.Length);
     public string ToString(int numBells)
     {
         var toRet = new System.Text.StringBuilder();

@@ -109,7 +109,7 @@ namespace ChangeLib
 			{
 				// Read gives -1 at end of input, mapped to the EOF char so it fits the char return
 				// type.
-				tmp = (char)EOF;
+				tmp = EOF;
 			}
 			return (char)tmp;
 		}

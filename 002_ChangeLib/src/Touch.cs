@@ -60,12 +60,11 @@ namespace ChangeLib
 		{
 			var leadInfo = CollapsedLeads().Select(li=> new LeadInfo { Method=li.method, Row=li.row }).ToArray();
 
-            var mi = Music.Select(kvp => new PatternCount() { Pattern = kvp.Key, Count = kvp.Value }).ToArray();
 			return new TouchReport
 			{
 				NBells = NumBells,
 				Length = Length,
-				Music = mi,
+				Music = Music.Select(kvp => new PatternCount() { Pattern = kvp.Key, Count = kvp.Value }).ToArray(),
 				Leads = leadInfo
 			};
         }
